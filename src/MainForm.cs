@@ -1389,6 +1389,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			TreeNode aNode = TreeService.Nodes.Add("root",m_ResMgr.GetString("StringConfig"),"ImgRoot","ImgRoot");
 			string Svs = m_ResMgr.GetString("StringService");
 			aNode.Nodes.Add("services",Svs,"ImgService");
+			aNode.Nodes.Add("number",m_ResMgr.GetString("StringNum"),"ImgCode");
 			// The profiler node appears only when this registry key exists. The node names must
 			// match those tested in the tree click handlers.
 			Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SelsaRo\WF\V8.700\Install\Installed\AppServer");
