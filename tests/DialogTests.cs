@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -35,6 +36,39 @@ public class DialogTests
 			Assert.Equal("Disabled", ui.Service("UFNet")[2]);
 			Assert.False(ui.Enabled("tsBStart"));
 			Assert.True(ui.Enabled("tsBStop"));
+		}
+	}
+
+	[Fact]
+	public void PropertyDialogShowsTheWin32ErrorAndStaysOpenWhileTheDatabaseIsLocked()
+	{
+		using (Ui ui = new Ui())
+		{
+			System.Type natives = typeof(UFIDA.U8.Pub.UFServerMgr.MainForm);
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+			object manager = natives.GetMethod("OpenSCManager", flags).Invoke(null, new object[] { null, null, 8 });
+			object scLock = natives.GetMethod("LockServiceDatabase", flags).Invoke(null, new[] { manager });
+			string warning = null;
+			string stillOpen = null;
+			ui.Select("UFNet");
+			Ui.Answer(dialog =>
+			{
+				ChooseMode(dialog, "Disabled");
+				Ui.Press(dialog, "OK");
+			}, dialog =>
+			{
+				warning = dialog.GetType().Name;
+				Ui.Press(dialog, "OK");
+			}, dialog =>
+			{
+				stillOpen = dialog.GetType().Name;
+				Ui.Press(dialog, "Cancel");
+			});
+			ui.Click("tsBProperty");
+			natives.GetMethod("UnlockServiceDatabase", flags).Invoke(null, new[] { scLock });
+			Assert.Equal("MessageBoxForm", warning);
+			Assert.Equal("PropertyForm", stillOpen);
+			Assert.Equal("Automatic", ui.Cell("UFNet", "Model"));
 		}
 	}
 
