@@ -251,10 +251,11 @@ int ChangeServiceConfigW(handle *h, unsigned int type, unsigned int start, unsig
 
 void *LockServiceDatabase(handle *manager)
 {
-	if (!(manager->access & SC_MANAGER_LOCK))
-		return fail(ERROR_ACCESS_DENIED), NULL;
-	if (database_locked)
-		return fail(ERROR_SERVICE_DATABASE_LOCKED), NULL;
+	if (!(manager->access & SC_MANAGER_LOCK) || database_locked)
+	{
+		fail(database_locked ? ERROR_SERVICE_DATABASE_LOCKED : ERROR_ACCESS_DENIED);
+		return NULL;
+	}
 	database_locked = 1;
 	return &database_locked;
 }
