@@ -16,7 +16,8 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
         }
 
         /// <summary>
-        /// Returns an empty string when the key is absent; the key's default value is read.
+        /// Returns an empty string when the key or its default value is absent; the key's default
+        /// value is read.
         /// </summary>
         public static string GetU8InstallPath()
         {
@@ -29,7 +30,7 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
 
             if (key2 != null)
             {
-                value = key2.GetValue("").ToString();
+                value = key2.GetValue("", string.Empty).ToString();
                 key2.Close();
             }
 
