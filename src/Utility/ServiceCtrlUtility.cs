@@ -105,9 +105,11 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
         /// </summary>
         private static void ExeCommand(string sSrvName, int command)
         {
+            ServiceController[] services = new ServiceController[0];
             try
             {
-                var serviceController = ServiceController.GetServices().FirstOrDefault(x => IsServiceNameEquals(x.ServiceName, sSrvName));
+                services = ServiceController.GetServices();
+                var serviceController = services.FirstOrDefault(x => IsServiceNameEquals(x.ServiceName, sSrvName));
                 if (serviceController == null)
                 {
                     log.WarnFormat("cannot found windows service: {0}", sSrvName);
@@ -119,6 +121,11 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
             catch (Exception ex)
             {
                 log.Error(ex.Message, ex);
+            }
+            finally
+            {
+                foreach (ServiceController service in services)
+                    service.Close();
             }
         }
 
