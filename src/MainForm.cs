@@ -586,7 +586,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			if(serviceHangler == IntPtr.Zero)
 			{
 				// A service that disappeared after loading keeps its old cells.
-				if (GetLastError() == ERROR_SERVICE_DOES_NOT_EXIST)
+				if (Marshal.GetLastWin32Error() == ERROR_SERVICE_DOES_NOT_EXIST)
 					return;
 				else
 					throw new System.ComponentModel.Win32Exception();
@@ -764,7 +764,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			IntPtr serviceHandler = OpenService(m_SrvMgrHandle, service.ServiceName, SERVICE_QUERY_STATUS | SERVICE_QUERY_CONFIG);
 			if(serviceHandler == IntPtr.Zero) 
 			{
-				if(GetLastError()==ERROR_SERVICE_DOES_NOT_EXIST) 
+				if(Marshal.GetLastWin32Error()==ERROR_SERVICE_DOES_NOT_EXIST) 
 				{
 					return MainForm.SERVICE_DISABLED;
 				}
@@ -994,14 +994,14 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			// 重启服务
 			this.Cursor = Cursors.WaitCursor;
 			System.ServiceProcess.ServiceController s = new System.ServiceProcess.ServiceController(MainForm.UFNET);
-			// UFNET is restarted only when it can be stopped. WaitForStatus has no timeout here,
-			// so the UI waits until each state is reached.
+			// UFNET is restarted only when it can be stopped. Each wait gives up after one minute
+			// with a TimeoutException, which the toolbar shows.
 			if (s.CanStop)
 			{
 				s.Stop();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
 				s.Start();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
 			}
 			s.Close();
 			this.Cursor = Cursors.Default;
@@ -1045,9 +1045,9 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			if (s.CanStop)
 			{
 				s.Stop();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
 				s.Start();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
 			}
 			s.Close();
 			this.Cursor = Cursors.Default;
@@ -1116,9 +1116,9 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			if (s.CanStop)
 			{
 				s.Stop();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
 				s.Start();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
 			}
 			s.Close();
 			this.Cursor = Cursors.Default;
@@ -1194,6 +1194,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 				if (service.Status != ServiceControllerStatus.Running && service.Status != ServiceControllerStatus.Paused)
 				{
 					SetTsStatus(service);
+					service.Close();
 					return;
 				}
 			}
@@ -1317,7 +1318,8 @@ namespace UFIDA.U8.Pub.UFServerMgr
 		{
 			// This releases the service control manager handle opened in the constructor.
 			CloseServiceHandle(this.m_SrvMgrHandle);
-			m_Timer.Stop();
+			if (m_Timer != null)
+				m_Timer.Stop();
 		}
 
 		private void InitRes()
@@ -1369,8 +1371,9 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			this.StateHash[SERVICE_PAUSE_PENDING]=m_ResMgr.GetString("StringPausing");
 			this.StateHash[SERVICE_PAUSED]=m_ResMgr.GetString("StringPause");
             // The help file name follows the narrowed langid. For example, en-US gives
-            // Help\PB_App_en-US.chm under the install path.
-            string sHelpPath = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Selsaro\WF\V8.700\Install\CurrentInstPath", "", Application.StartupPath + "\\..") + "\\Help\\PB_App_" + this.langid + ".chm";
+            // Help\PB_App_en-US.chm under the install path, or under the program's parent folder
+            // when the install key is absent.
+            string sHelpPath = ((string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Selsaro\WF\V8.700\Install\CurrentInstPath", "", Application.StartupPath + "\\..") ?? Application.StartupPath + "\\..") + "\\Help\\PB_App_" + this.langid + ".chm";
             this.helpProvider1.HelpNamespace = sHelpPath;
 			this.helpProvider1.SetHelpNavigator(this, System.Windows.Forms.HelpNavigator.TableOfContents);
 			this.helpProvider1.SetShowHelp(this, true);
@@ -1424,7 +1427,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 				IntPtr serviceHangler = OpenService(m_SrvMgrHandle,serviceID,SERVICE_QUERY_STATUS |SERVICE_QUERY_CONFIG);
 				if(serviceHangler == IntPtr.Zero)
 				{
-					if(GetLastError()!=ERROR_SERVICE_DOES_NOT_EXIST)
+					if(Marshal.GetLastWin32Error()!=ERROR_SERVICE_DOES_NOT_EXIST)
 						throw new System.ComponentModel.Win32Exception();
 				}
 				else
