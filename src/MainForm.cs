@@ -1372,8 +1372,8 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			this.StateHash[SERVICE_PAUSED]=m_ResMgr.GetString("StringPause");
             // The help file name follows the narrowed langid. For example, en-US gives
             // Help\PB_App_en-US.chm under the install path, or under the program's parent folder
-            // when the install key is absent.
-            string sHelpPath = ((string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Selsaro\WF\V8.700\Install\CurrentInstPath", "", Application.StartupPath + "\\..") ?? Application.StartupPath + "\\..") + "\\Help\\PB_App_" + this.langid + ".chm";
+            // when the install key or its value is absent.
+            string sHelpPath = ((string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Selsaro\WF\V8.700\Install\CurrentInstPath", "", null) ?? Application.StartupPath + "\\..") + "\\Help\\PB_App_" + this.langid + ".chm";
             this.helpProvider1.HelpNamespace = sHelpPath;
 			this.helpProvider1.SetHelpNavigator(this, System.Windows.Forms.HelpNavigator.TableOfContents);
 			this.helpProvider1.SetShowHelp(this, true);
