@@ -525,12 +525,12 @@ namespace UFIDA.U8.Pub.UFServerMgr
 		private void listNum_KeyPress(object sender, KeyPressEventArgs e)
 		{
 			// Any key opens the editor, unlike the service list, which reacts only to Enter.
-			EditSerailNum();
+			EditSerialNum();
 		}
 
 		private void listNum_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
-			EditSerailNum();
+			EditSerialNum();
 		}
 
 		private void ListService_KeyPress(object sender, KeyPressEventArgs e)
@@ -908,13 +908,13 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						OutputList();
 						break;
 					case "tsBNumAdd":
-						AddSerailNum();
+						AddSerialNum();
 						break;
 					case "tsBNumDelete":
-						DeleteSerailNum();
+						DeleteSerialNum();
 						break;
 					case "tsBNumProp":
-						EditSerailNum();
+						EditSerialNum();
 						break;
 					case "tsBStartAll":
 						StartAllService();
@@ -964,7 +964,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			this.Cursor = Cursors.Default;
 		}
 
-		private void AddSerailNum()
+		private void AddSerialNum()
 		{
 			string SerialNum = "";
 			byte[] szDogID= new byte[8];
@@ -1007,7 +1007,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			this.Cursor = Cursors.Default;
 		}
 
-		private void DeleteSerailNum()
+		private void DeleteSerialNum()
 		{
 			string SerialNum = "";
 			// With no selection, the first row is deleted, after confirmation.
@@ -1089,7 +1089,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			listNum.Items.Add(item);
 		}
 
-		private void EditSerailNum()
+		private void EditSerialNum()
 		{
 			string oldNum ="";
 			string num="";
