@@ -401,21 +401,21 @@ namespace UFIDA.U8.Pub.UFServerMgr
 				return;
 			}
 
-			ServiceController serverController = new ServiceController(ListService.SelectedItems[0].Name);
+			ServiceController serviceController = new ServiceController(ListService.SelectedItems[0].Name);
 
 			// The task entries and their separator are always hidden, whatever the service state.
 			this.itemStartTask.Visible = false;
 			this.itemStopTask.Visible = false;
 			this.itemSeparator2.Visible = false;
-			if (this.GetServiceStartMode(serverController) == SERVICE_DISABLED)
+			if (this.GetServiceStartMode(serviceController) == SERVICE_DISABLED)
 			{
 				this.itemStartService.Enabled = false;
                 this.itemPauseService.Enabled = false;
                 this.itemResumeService.Enabled = false;
 				this.itemStartTask.Enabled = false;
 				this.itemStopTask.Enabled = false;
-                if (serverController.Status == ServiceControllerStatus.Running
-                    || serverController.Status == ServiceControllerStatus.Paused)
+                if (serviceController.Status == ServiceControllerStatus.Running
+                    || serviceController.Status == ServiceControllerStatus.Paused)
                 {
                     this.itemStopService.Enabled = true;
                 }
@@ -426,13 +426,13 @@ namespace UFIDA.U8.Pub.UFServerMgr
                 return;
 			}
 
-			switch(serverController.Status) 
+			switch(serviceController.Status) 
 			{
 				case ( ServiceControllerStatus.Running ):
 					this.itemStartService.Enabled = false;
 					this.itemStopService.Enabled = true;
 					this.itemResumeService.Enabled = false;
-					if(serverController.CanPauseAndContinue == true ) 
+					if(serviceController.CanPauseAndContinue == true ) 
 					{
 						this.itemPauseService.Enabled = true;
 					}
@@ -582,8 +582,8 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			item.SubItems[MainForm.SERVICE_SUBITEMS_NAME].Text = serviceNode.Attributes.GetNamedItem(langid).InnerText;
 			XmlNode node = serviceNode.SelectSingleNode("description");
 			item.SubItems[MainForm.SERVICE_SUBITEMS_DESC].Text = node.Attributes.GetNamedItem(langid).InnerText;
-			IntPtr serviceHangler = OpenService(m_SrvMgrHandle,serviceID,SERVICE_QUERY_STATUS |SERVICE_QUERY_CONFIG);
-			if(serviceHangler == IntPtr.Zero)
+			IntPtr serviceHandle = OpenService(m_SrvMgrHandle,serviceID,SERVICE_QUERY_STATUS |SERVICE_QUERY_CONFIG);
+			if(serviceHandle == IntPtr.Zero)
 			{
 				// A service that disappeared after loading keeps its old cells.
 				if (Marshal.GetLastWin32Error() == ERROR_SERVICE_DOES_NOT_EXIST)
@@ -600,7 +600,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			GCHandle gchandle1 = GCHandle.Alloc(buffer,GCHandleType.Pinned);
 			try 
 			{
-				if(!QueryServiceStatusEx(serviceHangler, SC_STATUS_PROCESS_INFO, buffer, 1024, out needBytes)) 
+				if(!QueryServiceStatusEx(serviceHandle, SC_STATUS_PROCESS_INFO, buffer, 1024, out needBytes)) 
 				{
 					throw new System.ComponentModel.Win32Exception();
 				}
@@ -617,7 +617,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			GCHandle gchandle2 = GCHandle.Alloc(cfgBuffer,GCHandleType.Pinned);
 			try 
 			{
-				if(!QueryServiceConfig(serviceHangler, cfgBuffer, 1024, out needBytes)) 
+				if(!QueryServiceConfig(serviceHandle, cfgBuffer, 1024, out needBytes)) 
 				{
 					// The configuration record has variable size. On ERROR_INSUFFICIENT_BUFFER,
 					// needBytes holds the size required, and the query is repeated once with a
@@ -627,7 +627,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						gchandle2.Free();
 						cfgBuffer = new byte[needBytes];
 						gchandle2 = GCHandle.Alloc(cfgBuffer,GCHandleType.Pinned);
-						QueryServiceConfig(serviceHangler, cfgBuffer, needBytes, out needBytes);
+						QueryServiceConfig(serviceHandle, cfgBuffer, needBytes, out needBytes);
 					}
 					else 
 					{
@@ -642,7 +642,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			}
 
 			// close service handle
-			CloseServiceHandle(serviceHangler);
+			CloseServiceHandle(serviceHandle);
 
 			// The hashtables are keyed by boxed int. Lookups match only while dwCurrentState and
 			// dwStartType stay int; other states show the Unknown text.
@@ -761,8 +761,8 @@ namespace UFIDA.U8.Pub.UFServerMgr
 		/// </summary>
 		private int GetServiceStartMode(ServiceController service)
 		{
-			IntPtr serviceHandler = OpenService(m_SrvMgrHandle, service.ServiceName, SERVICE_QUERY_STATUS | SERVICE_QUERY_CONFIG);
-			if(serviceHandler == IntPtr.Zero) 
+			IntPtr serviceHandle = OpenService(m_SrvMgrHandle, service.ServiceName, SERVICE_QUERY_STATUS | SERVICE_QUERY_CONFIG);
+			if(serviceHandle == IntPtr.Zero) 
 			{
 				if(Marshal.GetLastWin32Error()==ERROR_SERVICE_DOES_NOT_EXIST) 
 				{
@@ -781,14 +781,14 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			GCHandle gchandle2 = GCHandle.Alloc(cfgBuffer,GCHandleType.Pinned);
 			try 
 			{
-				if(!QueryServiceConfig(serviceHandler, cfgBuffer, 1024, out needBytes)) 
+				if(!QueryServiceConfig(serviceHandle, cfgBuffer, 1024, out needBytes)) 
 				{
 					if (GetLastError()==ERROR_INSUFFICIENT_BUFFER) 
 					{
 						gchandle2.Free();
 						cfgBuffer = new byte[needBytes];
 						gchandle2 = GCHandle.Alloc(cfgBuffer,GCHandleType.Pinned);
-						QueryServiceConfig(serviceHandler, cfgBuffer, needBytes, out needBytes);
+						QueryServiceConfig(serviceHandle, cfgBuffer, needBytes, out needBytes);
 					}
 					else 
 					{
@@ -802,7 +802,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 				gchandle2.Free();
 			}
 
-			CloseServiceHandle(serviceHandler);
+			CloseServiceHandle(serviceHandle);
 			return qsc.dwStartType;
 		}
 
@@ -1060,13 +1060,13 @@ namespace UFIDA.U8.Pub.UFServerMgr
 		{
 			listNum.Items.Clear();
 			Hashtable h = SerialNumForm.GetNumList();
-			int cout = 1;
+			int count = 1;
 			foreach( object o in h.Keys)
 			{
 				ListViewItem item = new ListViewItem();
 				item.Name = o.ToString();
-				item.SubItems.Add(cout.ToString());
-				cout++;
+				item.SubItems.Add(count.ToString());
+				count++;
 				item.SubItems.Add(h[o].ToString()).Name = "SerialNum";
 				listNum.Items.Add(item);
 			}
@@ -1424,8 +1424,8 @@ namespace UFIDA.U8.Pub.UFServerMgr
 				// Services listed in the XML but not installed on this machine fail here with
 				// ERROR_SERVICE_DOES_NOT_EXIST. They are skipped, because the row is only added
 				// inside the else branch.
-				IntPtr serviceHangler = OpenService(m_SrvMgrHandle,serviceID,SERVICE_QUERY_STATUS |SERVICE_QUERY_CONFIG);
-				if(serviceHangler == IntPtr.Zero)
+				IntPtr serviceHandle = OpenService(m_SrvMgrHandle,serviceID,SERVICE_QUERY_STATUS |SERVICE_QUERY_CONFIG);
+				if(serviceHandle == IntPtr.Zero)
 				{
 					if(Marshal.GetLastWin32Error()!=ERROR_SERVICE_DOES_NOT_EXIST)
 						throw new System.ComponentModel.Win32Exception();
@@ -1438,7 +1438,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 					GCHandle gchandle1 = GCHandle.Alloc(buffer,GCHandleType.Pinned);
 					try 
 					{
-						if(!QueryServiceStatusEx(serviceHangler, SC_STATUS_PROCESS_INFO, buffer, 1024, out needBytes)) 
+						if(!QueryServiceStatusEx(serviceHandle, SC_STATUS_PROCESS_INFO, buffer, 1024, out needBytes)) 
 						{
 							throw new System.ComponentModel.Win32Exception();
 						}
@@ -1454,14 +1454,14 @@ namespace UFIDA.U8.Pub.UFServerMgr
 					GCHandle gchandle2 = GCHandle.Alloc(cfgBuffer,GCHandleType.Pinned);
 					try 
 					{
-						if(!QueryServiceConfig(serviceHangler, cfgBuffer, 1024, out needBytes)) 
+						if(!QueryServiceConfig(serviceHandle, cfgBuffer, 1024, out needBytes)) 
 						{
 							if (GetLastError()==ERROR_INSUFFICIENT_BUFFER) 
 							{
 								gchandle2.Free();
 								cfgBuffer = new byte[needBytes];
 								gchandle2 = GCHandle.Alloc(cfgBuffer,GCHandleType.Pinned);
-								QueryServiceConfig(serviceHangler, cfgBuffer, needBytes, out needBytes);
+								QueryServiceConfig(serviceHandle, cfgBuffer, needBytes, out needBytes);
 							}
 							else 
 							{
@@ -1476,7 +1476,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 					}
 
 					// close service handle
-					CloseServiceHandle(serviceHangler);
+					CloseServiceHandle(serviceHandle);
 
 					if (this.StateHash.Contains(ssp.dwCurrentState))
 					{
@@ -1528,8 +1528,8 @@ namespace UFIDA.U8.Pub.UFServerMgr
 				MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 				return;
 
-			string cfgFile = Application.StartupPath + @"\SelsaRo.U8.Framework.Repair64Processor.UI.exe";
-			Process p = Process.Start(new ProcessStartInfo(cfgFile) { WindowStyle = ProcessWindowStyle.Hidden });
+			string repairExe = Application.StartupPath + @"\SelsaRo.U8.Framework.Repair64Processor.UI.exe";
+			Process p = Process.Start(new ProcessStartInfo(repairExe) { WindowStyle = ProcessWindowStyle.Hidden });
 			// The UI is blocked until the repair program exits.
 			p.WaitForExit();//等待调整器退出
 			MessageBox.Show(m_ResMgr.GetString("StringFinishAdjust"), "",

@@ -58,8 +58,8 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
         public static void Exec_U8TaskService_ListStart()
         {
             // Command 133 (128 | 0x05).
-            int iComamnd = (int)(USER_DEFINE_CODE | 0x05);
-            ExeCommand("U8TaskService", iComamnd);
+            int iCommand = (int)(USER_DEFINE_CODE | 0x05);
+            ExeCommand("U8TaskService", iCommand);
         }
 
         public static void Exec_U8TaskService_StopTask_RefreshLogin()
@@ -76,8 +76,8 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
                 return;
             }
             // With the first task, index 1, this sends 193.
-            int iComamnd = (int)(USER_TASK_STOP+TaskIndex);
-            ExeCommand("U8TaskService", iComamnd);
+            int iCommand = (int)(USER_TASK_STOP+TaskIndex);
+            ExeCommand("U8TaskService", iCommand);
         }
 
         public static void Exec_U8TaskService_StartTask_RefreshLogin()
@@ -93,8 +93,8 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
                 log.WarnFormat("RefreshLogin not in U8TaskService.xml");
                 return;
             }
-            int iComamnd = (int)(USER_TASK_START + TaskIndex);
-            ExeCommand("U8TaskService", iComamnd);
+            int iCommand = (int)(USER_TASK_START + TaskIndex);
+            ExeCommand("U8TaskService", iCommand);
         }
 
         private static bool isDevelopEnv = false;
