@@ -180,12 +180,11 @@ namespace UFIDA.U8.Pub.UFServerMgr
 		private int m_ServiceState = -1;
 		/// <summary>
 		/// These are action codes for ControlService only, not native service states.
-		/// SERVICE_RESTART resumes a paused service.
 		/// </summary>
 		internal const int SERVICE_START = 0;
 		internal const int SERVICE_STOP = 1;
 		internal const int SERVICE_PAUSE = 2;
-		internal const int SERVICE_RESTART = 3;
+		internal const int SERVICE_CONTINUE = 3;
 		/// <summary>
 		/// These names tag the list subitems in LoadServices, so that RefreshListViewItem can find
 		/// the same cells by name instead of by position.
@@ -897,7 +896,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						break;
 					case "tsBContinue":
 						this.Cursor = Cursors.WaitCursor;
-						ControlService(ListService.SelectedItems[0].Name,SERVICE_RESTART);
+						ControlService(ListService.SelectedItems[0].Name,SERVICE_CONTINUE);
 						RefreshListViewItem(ListService.SelectedItems[0]);
 						this.Cursor = Cursors.Default;
 						break;
@@ -1245,8 +1244,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						}
 						SetTsStatus(service);
 						break;
-					// This action resumes a paused service; it does not stop and start it.
-					case SERVICE_RESTART:
+					case SERVICE_CONTINUE:
 						if (service.Status == ServiceControllerStatus.Paused)
 						{
 							service.Continue();
