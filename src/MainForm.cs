@@ -998,9 +998,9 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			if (s.CanStop)
 			{
 				s.Stop();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 				s.Start();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 			}
 			s.Close();
 			this.Cursor = Cursors.Default;
@@ -1044,9 +1044,9 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			if (s.CanStop)
 			{
 				s.Stop();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 				s.Start();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 			}
 			s.Close();
 			this.Cursor = Cursors.Default;
@@ -1115,9 +1115,9 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			if (s.CanStop)
 			{
 				s.Stop();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 				s.Start();
-				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
+				s.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 			}
 			s.Close();
 			this.Cursor = Cursors.Default;
@@ -1210,7 +1210,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						if (service.Status == ServiceControllerStatus.Stopped)
 						{
 							service.Start();
-							service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
+							service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 
 							// workerservice
 							if (string.Compare(service.ServiceName, "U8WebPool", true) == 0)
@@ -1221,7 +1221,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 										&& sc.Status == ServiceControllerStatus.Stopped)
 									{
 										sc.Start();
-										sc.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
+										sc.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 									}
 								}
 							}
@@ -1232,7 +1232,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						if (service.Status == ServiceControllerStatus.Running || service.Status == ServiceControllerStatus.Paused)
 						{
 							service.Stop();
-							service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
+							service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 						}
 						SetTsStatus(service);
 						break;
@@ -1240,7 +1240,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						if (service.Status == ServiceControllerStatus.Running)
 						{
 							service.Pause();
-							service.WaitForStatus(ServiceControllerStatus.Paused, new TimeSpan(0, 1, 0));
+							service.WaitForStatus(ServiceControllerStatus.Paused, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 						}
 						SetTsStatus(service);
 						break;
@@ -1248,7 +1248,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 						if (service.Status == ServiceControllerStatus.Paused)
 						{
 							service.Continue();
-							service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 1, 0));
+							service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 						}
 						SetTsStatus(service);
 						break;
