@@ -219,8 +219,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			InitRes();
 			InitControl();
 			LoadTreeData();
-			TreeNodeMouseClickEventArgs e = new TreeNodeMouseClickEventArgs(TreeService.Nodes[0].Nodes["services"],MouseButtons.Left,1,-1,-1);
-			TreeService_NodeMouseClick(TreeService,e);
+			TreeService_NodeMouseClick(TreeService,new TreeNodeMouseClickEventArgs(TreeService.Nodes[0].Nodes["services"],MouseButtons.Left,1,-1,-1));
 			// Setting SelectedNode raises AfterSelect, which loads the service list a second time
 			// through TreeService_NodeMouseClick.
 			TreeService.SelectedNode = TreeService.Nodes[0].Nodes["services"];
@@ -266,7 +265,6 @@ namespace UFIDA.U8.Pub.UFServerMgr
 
 		private void MainForm_SizeChanged(object sender, EventArgs e)
 		{
-			FormWindowState state = this.WindowState;
 		}
 
 		private void InitControl()
@@ -325,13 +323,12 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			// The entry order here is the index order that tsCStatus_SelectedIndexChanged maps to
 			// states.
 			toolStrip.Items["tsPProgress"].Visible = false;
-			((ToolStripComboBox)(toolStrip.Items["tsCStatus"])).Items.Add("");
-			((ToolStripComboBox)(toolStrip.Items["tsCStatus"])).Items.Add(m_ResMgr.GetString("StringRunning"));
-			((ToolStripComboBox)(toolStrip.Items["tsCStatus"])).Items.Add(m_ResMgr.GetString("StringStopped"));
-			((ToolStripComboBox)(toolStrip.Items["tsCStatus"])).Items.Add(m_ResMgr.GetString("StringPause"));
-			((ToolStripComboBox)(toolStrip.Items["tsCStatus"])).SelectedIndex = 0;
+			this.tsCStatus.Items.Add("");
+			this.tsCStatus.Items.Add(m_ResMgr.GetString("StringRunning"));
+			this.tsCStatus.Items.Add(m_ResMgr.GetString("StringStopped"));
+			this.tsCStatus.Items.Add(m_ResMgr.GetString("StringPause"));
+			this.tsCStatus.SelectedIndex = 0;
 			this.tsBStart.ToolTipText = m_ResMgr.GetString("StringTsStart");
-			this.tsBStop.ToolTipText = m_ResMgr.GetString("StringTsStop");
 			this.tsBStop.ToolTipText = m_ResMgr.GetString("StringTsStop");
 			this.tsBContinue.ToolTipText = m_ResMgr.GetString("StringTsContinue");
 			this.tsBPause.ToolTipText = m_ResMgr.GetString("StringTsPause");
@@ -358,32 +355,27 @@ namespace UFIDA.U8.Pub.UFServerMgr
         {
             // Menu clicks are routed through toolStrip_ItemClicked with the matching toolbar
             // button, so both paths share one action and one error dialog.
-            ToolStripItemClickedEventArgs e1 = new ToolStripItemClickedEventArgs(tsBProperty);
-			this.toolStrip_ItemClicked(sender, e1);
+            this.toolStrip_ItemClicked(sender, new ToolStripItemClickedEventArgs(tsBProperty));
         }
 
 		private void itemPauseService_Click(object sender, EventArgs e)
 		{
-			ToolStripItemClickedEventArgs e1 = new ToolStripItemClickedEventArgs(tsBPause);
-			this.toolStrip_ItemClicked(sender, e1);
+			this.toolStrip_ItemClicked(sender, new ToolStripItemClickedEventArgs(tsBPause));
 		}
 
 		private void itemResumeService_Click(object sender, EventArgs e)
         {
-            ToolStripItemClickedEventArgs e1 = new ToolStripItemClickedEventArgs(tsBContinue);
-			this.toolStrip_ItemClicked(sender, e1);
+            this.toolStrip_ItemClicked(sender, new ToolStripItemClickedEventArgs(tsBContinue));
 		}
 
 		private void itemStartService_Click(object sender, EventArgs e)
         {
-            ToolStripItemClickedEventArgs e1 = new ToolStripItemClickedEventArgs(tsBStart);
-			this.toolStrip_ItemClicked(sender, e1);
+            this.toolStrip_ItemClicked(sender, new ToolStripItemClickedEventArgs(tsBStart));
         }
 
 		private void itemStopService_Click(object sender, EventArgs e)
         {
-            ToolStripItemClickedEventArgs e1 = new ToolStripItemClickedEventArgs(tsBStop);
-			this.toolStrip_ItemClicked(sender, e1);
+            this.toolStrip_ItemClicked(sender, new ToolStripItemClickedEventArgs(tsBStop));
 		}
 
 		/// <summary>
@@ -1263,8 +1255,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 
 		private void TreeService_AfterSelect(object sender, TreeViewEventArgs e)
 		{
-			TreeNodeMouseClickEventArgs e1 = new TreeNodeMouseClickEventArgs(e.Node, MouseButtons.Left, 1, -1, -1);
-			TreeService_NodeMouseClick(TreeService,e1);
+			TreeService_NodeMouseClick(TreeService,new TreeNodeMouseClickEventArgs(e.Node, MouseButtons.Left, 1, -1, -1));
 		}
 
 		/// <summary>
@@ -1388,8 +1379,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 		private void LoadTreeData()
 		{
 			TreeNode aNode = TreeService.Nodes.Add("root",m_ResMgr.GetString("StringConfig"),"ImgRoot","ImgRoot");
-			string Svs = m_ResMgr.GetString("StringService");
-			aNode.Nodes.Add("services",Svs,"ImgService");
+			aNode.Nodes.Add("services",m_ResMgr.GetString("StringService"),"ImgService");
 			aNode.Nodes.Add("number",m_ResMgr.GetString("StringNum"),"ImgCode");
 			// The profiler node appears only when this registry key exists. The node names must
 			// match those tested in the tree click handlers.
@@ -1553,8 +1543,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			// profiler.
 			if (e.KeyCode == Keys.Return && TreeService.SelectedNode != null)
 			{
-				TreeNodeMouseClickEventArgs e1 = new TreeNodeMouseClickEventArgs(TreeService.SelectedNode, MouseButtons.Left, 0, -1, -1);
-				TreeService_NodeMouseDoubleClick(TreeService, e1);
+				TreeService_NodeMouseDoubleClick(TreeService, new TreeNodeMouseClickEventArgs(TreeService.SelectedNode, MouseButtons.Left, 0, -1, -1));
 			}
 		}
 

@@ -17,7 +17,7 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
             // differs.
             if (s_str_login_bo_config_path == null)
             {
-                var sConfigBase = ConfigurationManager.AppSettings["ConfigBase"]?.ToString().Trim();
+                var sConfigBase = ConfigurationManager.AppSettings["ConfigBase"]?.Trim();
                 s_str_login_bo_config_path = string.IsNullOrEmpty(sConfigBase)
                     ? Path.Combine(sInstallPath, @"AppServer\SelsaRo.U8.Framework.Login.BO.config")
                     : Path.Combine(sConfigBase, @"SelsaRo.U8.Framework.Login.BO.config");

@@ -58,7 +58,7 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
         public static void Exec_U8TaskService_ListStart()
         {
             // Command 133 (128 | 0x05).
-            int iCommand = (int)(USER_DEFINE_CODE | 0x05);
+            int iCommand = USER_DEFINE_CODE | 0x05;
             ExeCommand("U8TaskService", iCommand);
         }
 
@@ -76,7 +76,7 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
                 return;
             }
             // With the first task, index 1, this sends 193.
-            int iCommand = (int)(USER_TASK_STOP+TaskIndex);
+            int iCommand = USER_TASK_STOP + TaskIndex;
             ExeCommand("U8TaskService", iCommand);
         }
 
@@ -93,7 +93,7 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
                 log.WarnFormat("RefreshLogin not in U8TaskService.xml");
                 return;
             }
-            int iCommand = (int)(USER_TASK_START + TaskIndex);
+            int iCommand = USER_TASK_START + TaskIndex;
             ExeCommand("U8TaskService", iCommand);
         }
 
