@@ -23,15 +23,14 @@ namespace UFIDA.U8.Pub.UFServerMgr.Utility
         {
             string sRegKey = GetU8RegistryBasePath() + @"Install\CurrentInstPath";
 
-            RegistryKey key = Registry.LocalMachine;
-            RegistryKey key2 = key.OpenSubKey(sRegKey, false);
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(sRegKey, false);
 
             string value = string.Empty;
 
-            if (key2 != null)
+            if (key != null)
             {
-                value = key2.GetValue("", string.Empty).ToString();
-                key2.Close();
+                value = key.GetValue("", string.Empty).ToString();
+                key.Close();
             }
 
             return value;
