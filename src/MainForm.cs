@@ -1176,7 +1176,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 		/// Disabled services that are not running or paused are left alone. A disabled service that
 		/// runs can still be stopped.
 		/// </summary>
-		private void ControlService(string ServiceName, int ServiceState)
+		private void ControlService(string ServiceName, int ServiceAction)
 		{
 			ServiceController service = new ServiceController(ServiceName);
 			
@@ -1196,7 +1196,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 			{
 				// Each action runs only from its matching state and waits up to one minute. A
 				// timeout shows a message; any other exception goes to the caller.
-				switch (ServiceState)
+				switch (ServiceAction)
 				{
 					case SERVICE_START:
 						if (service.Status == ServiceControllerStatus.Stopped)
