@@ -1215,6 +1215,7 @@ namespace UFIDA.U8.Pub.UFServerMgr
 										sc.Start();
 										sc.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, SERVICE_TIMEOUT, 0));
 									}
+									sc.Close();
 								}
 							}
 						}
